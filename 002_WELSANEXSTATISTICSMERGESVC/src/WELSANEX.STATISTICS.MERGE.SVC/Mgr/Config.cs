@@ -1,0 +1,9 @@
+namespace WELSANEX.SVC.STATISTICS.Mgr
+{
+    public class ConfigMgr : BL.Mgr.ConfigMgr
+    {
+        public ConfigMgr()
+        {
+        }
+    }
+}
