@@ -1,0 +1,6 @@
+namespace WELSANEX.BL.Mgr
+{
+    public class BaseMgr
+    {
+    }
+}

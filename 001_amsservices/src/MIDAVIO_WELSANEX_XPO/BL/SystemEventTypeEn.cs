@@ -1,0 +1,9 @@
+namespace WELSANEX.BL
+{
+    public enum SystemEventTypeEn
+    {
+        ServiceMessages,
+        ErrorServiceMessages,
+        ServiceError
+    }
+}

@@ -1,0 +1,11 @@
+using DevExpress.Xpo;
+
+namespace WELSANEX.DAL.WELSANEX
+{
+    /// <summary>Named by the services for the schema only: no table of its own.</summary>
+    public class ServiceLockDevice : XPLiteObject
+    {
+        [Key]
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using DevExpress.Xpo;
+
+namespace WELSANEX.DAL.WELSANEX
+{
+    public class SessionWelsanex : Session
+    {
+    }
+}
