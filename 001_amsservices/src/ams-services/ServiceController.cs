@@ -41,7 +41,7 @@ namespace WELSANEX.SERVICES
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(ServiceConfiguration));
-                FileStream stream = new FileStream(GetEntryPath() + "\\ServiceConfiguration.xml", FileMode.Open);
+                FileStream stream = new FileStream(Path.Combine(GetEntryPath(), "ServiceConfiguration.xml"), FileMode.Open);
                 serviceConfiguration = (ServiceConfiguration)serializer.Deserialize(stream);
                 CultureMgr.UpdateCultures(Thread.CurrentThread, serviceConfiguration);
                
@@ -93,7 +93,7 @@ namespace WELSANEX.SERVICES
                             if (item != null)
                             {
 
-                                Assembly.LoadFile(string.Format("{0}\\{1}",GetEntryPath(), item.Path));
+                                Assembly.LoadFile(Path.Combine(GetEntryPath(), item.Path));
                             }
                         }
                         catch (Exception e)
