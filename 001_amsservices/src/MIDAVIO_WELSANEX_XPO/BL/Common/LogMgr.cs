@@ -23,6 +23,11 @@ namespace WELSANEX.BL.Common
             new ServiceLogger().LogError(logMessage, e);
         }
 
+        public static void LogError(object sender, string logMessage)
+        {
+            new ServiceLogger().LogError(sender, logMessage);
+        }
+
         public static void LogError(object sender, string logMessage, Exception e)
         {
             new ServiceLogger().LogError(sender, logMessage, e);
