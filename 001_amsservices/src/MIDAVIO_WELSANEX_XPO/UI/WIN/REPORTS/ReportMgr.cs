@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Configuration;
 using System.Net.Mail;
 using WELSANEX.BL.Mgr;
 using WELSANEX.DAL.WELSANEX;
@@ -29,14 +30,22 @@ namespace WELSANEX.UI.WIN.REPORTS
 
             string[] addresses = (recipients ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             if (addresses.Length > 0)
-                using (var message = new MailMessage { Subject = cfg.Name })
-                using (var client = new SmtpClient())
+            {
+                // SmtpClient as mailSettings say, set from the section: Mono's SmtpClient does not read it
+                var smtp = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+                using (var message = new MailMessage { From = new MailAddress(smtp.From), Subject = cfg.Name, Body = Path.GetFileName(fileName) })
+                using (var client = new SmtpClient(smtp.Network.Host, smtp.Network.Port)
+                {
+                    DeliveryMethod = smtp.DeliveryMethod,
+                    PickupDirectoryLocation = smtp.SpecifiedPickupDirectory.PickupDirectoryLocation
+                })
                 {
                     foreach (string address in addresses)
                         message.To.Add(address.Trim());
                     message.Attachments.Add(new Attachment(fileName));
                     client.Send(message);
                 }
+            }
             return fileName;
         }
     }
