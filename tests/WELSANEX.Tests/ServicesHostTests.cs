@@ -12,21 +12,23 @@ namespace WELSANEX.Tests
     {
         private const string Host = "001_amsservices/src/ams-services";
 
-        private static string ReadLogFrom(long offset)
-        {
-            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "WELSANEX.Tests"), Host), "logs", "welsanex.log");
-            if (!File.Exists(log))
-                return "";
-            using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                reader.BaseStream.Seek(Math.Min(offset, reader.BaseStream.Length), SeekOrigin.Begin);
-                return reader.ReadToEnd();
-            }
-        }
+        private static readonly string LogFile = Path.Combine(
+            AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "WELSANEX.Tests"), Host), "logs", "welsanex.log");
 
         private static long LogLength()
         {
-            return ReadLogFrom(0).Length;
+            return File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
+        }
+
+        private static string ReadLogFrom(long offset)
+        {
+            if (!File.Exists(LogFile))
+                return "";
+            using (var stream = new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(offset, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
         }
 
         [Fact]

@@ -21,11 +21,13 @@ namespace WELSANEX.BL.Mgr
             using (var session = new SessionWelsanex())
                 foreach (Device device in new XPCollection<Device>(session, null).ToList())
                 {
-                    object last = session.ExecuteScalar("SELECT MAX(PeriodStart) FROM DeviceAvailabilityStatistic WHERE Device = @device AND PeriodType = 'H'", new[] { "device" }, new object[] { device });
-                    object first = session.ExecuteScalar("SELECT MIN(EventTime) FROM DeviceEvent WHERE Device = @device", new[] { "device" }, new object[] { device });
-                    if (first is DBNull)
+                    object start = session.ExecuteScalar("SELECT MAX(PeriodStart) + INTERVAL '1 hour' FROM DeviceAvailabilityStatistic WHERE Device = @device AND PeriodType = 'H'",
+                        new[] { "device" }, new object[] { device });
+                    if (start is DBNull)
+                        start = session.ExecuteScalar("SELECT date_trunc('hour', MIN(EventTime)) FROM DeviceEvent WHERE Device = @device", new[] { "device" }, new object[] { device });
+                    if (start is DBNull)
                         continue;
-                    DateTime hour = last is DBNull ? ((DateTime)first).Date.AddHours(((DateTime)first).Hour) : ((DateTime)last).AddHours(1);
+                    DateTime hour = (DateTime)start;
                     int status = DeviceEventMgr.GetStatusAt(session, device, hour);
                     List<DeviceEvent> events = new XPCollection<DeviceEvent>(session, CriteriaOperator.Parse("[Device] == ? And [EventTime] > ? And [EventTime] < ?", device, hour, currentHour))
                         .OrderBy(e => e.EventTime).ThenBy(e => e.Id).ToList();
