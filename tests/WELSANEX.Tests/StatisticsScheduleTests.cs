@@ -58,6 +58,9 @@ namespace WELSANEX.Tests
             AssertNear(now.AddMinutes(10), scheduleMgr.CalculateNextTime(schedule));
             schedule.NextTime = now.AddMinutes(-40);
             AssertNear(now.AddMinutes(20), scheduleMgr.CalculateNextTime(schedule));
+
+            scheduleMgr.AddProcess(ProcesEn.Rating, now.AddDays(3), 1440, 0, true);
+            AssertNear(now.AddDays(3), Assert.Single(All<ServiceStatisticSchedule>()).NextTime);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace WELSANEX.BL.Mgr
         }
 
         /// <summary>
-        /// Next time: the first start + k * interval at or after now
+        /// Next time: the first start + k * interval (k >= 0) at or after now
         /// </summary>
         public void AddProcess(ProcesEn process, DateTime start, int intervalInMinutes, int parameter, bool update)
         {
@@ -42,7 +42,7 @@ namespace WELSANEX.BL.Mgr
                     return;
                 schedule = schedule ?? new ServiceStatisticSchedule { Process = (int)process, ProcessPrameter = parameter };
                 schedule.IntervalStartInMinute = intervalInMinutes;
-                schedule.NextTime = start.AddMinutes(intervalInMinutes * Math.Ceiling((UtilDAL.GetServerTime() - start).TotalMinutes / intervalInMinutes));
+                schedule.NextTime = start.AddMinutes(intervalInMinutes * Math.Max(0, Math.Ceiling((UtilDAL.GetServerTime() - start).TotalMinutes / intervalInMinutes)));
                 session.Save(schedule);
             }
         }
