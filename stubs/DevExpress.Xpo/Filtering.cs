@@ -33,10 +33,5 @@ namespace DevExpress.Data.Filtering
         {
             customFunctions[customFunction.Name] = customFunction;
         }
-
-        public override string ToString()
-        {
-            return Text;
-        }
     }
 }

@@ -132,11 +132,6 @@ namespace DevExpress.Xpo
             objects.Remove(ObjectId(theObject.GetType(), key));
         }
 
-        public int ExecuteNonQuery(string sql, string[] parameterNames, object[] parameterValues)
-        {
-            return dataLayer.Execute(sql, parameterNames, parameterValues.Select(ToDb).ToArray(), command => command.ExecuteNonQuery());
-        }
-
         public object ExecuteScalar(string sql)
         {
             return ExecuteScalar(sql, new string[0], new object[0]);

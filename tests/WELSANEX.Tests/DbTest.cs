@@ -21,8 +21,8 @@ namespace WELSANEX.Tests
         {
             ServiceJobMgr.Connect(ConfigMgr.ConnectionStringMain);
             Session = new Session();
-            Session.ExecuteNonQuery("TRUNCATE Device, DeviceEventType, Driver, SystemEvent, MonitoringHeartbeat, ServiceStatisticSchedule, " +
-                "StatisticsRaportSnapshotCfg, StatisticSnapshot, CustomStatistic RESTART IDENTITY CASCADE", new string[0], new object[0]);
+            Session.ExecuteScalar("TRUNCATE Device, DeviceEventType, Driver, SystemEvent, MonitoringHeartbeat, ServiceStatisticSchedule, " +
+                "StatisticsRaportSnapshotCfg, StatisticSnapshot, CustomStatistic RESTART IDENTITY CASCADE");
         }
 
         protected Device AddDevice(string name)

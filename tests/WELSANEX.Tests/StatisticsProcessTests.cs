@@ -17,7 +17,7 @@ namespace WELSANEX.Tests
         /// <summary>Runs the process as the service's loop does; returns the ServiceError events it wrote.</summary>
         private SystemEvent[] Run(ProcesEn process, int parameter = 0)
         {
-            Session.ExecuteNonQuery("DELETE FROM ServiceStatisticSchedule", new string[0], new object[0]);
+            Session.ExecuteScalar("DELETE FROM ServiceStatisticSchedule");
             var schedule = new ServiceStatisticSchedule { Process = (int)process, ProcessPrameter = parameter, IntervalStartInMinute = 60, NextTime = DateTime.Now };
             Session.Save(schedule);
             typeof(Service).GetMethod("ExecuteProcess", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Service(), new object[] { schedule });
@@ -189,11 +189,11 @@ namespace WELSANEX.Tests
 
             Assert.Empty(Run(ProcesEn.CustomStatistic));
             Assert.Equal(3, Assert.Single(All<CustomStatisticValue>()).Value);
-            Session.ExecuteNonQuery("DELETE FROM CustomStatisticValue", new string[0], new object[0]);
+            Session.ExecuteScalar("DELETE FROM CustomStatisticValue");
 
             Assert.Empty(Run(ProcesEn.AnaliticalStatistics, statistic.Id));
             Assert.Equal(new[] { 2, 1, 0 }, All<CustomStatisticValue>().OrderBy(v => v.Device.Id).Select(v => v.Value));
-            Session.ExecuteNonQuery("DELETE FROM CustomStatisticValue", new string[0], new object[0]);
+            Session.ExecuteScalar("DELETE FROM CustomStatisticValue");
 
             Assert.Empty(Run(ProcesEn.CustomStatisticDeviceCounter, statistic.Id));
             CustomStatisticValue counter = Assert.Single(All<CustomStatisticValue>());
