@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using WELSANEX.BL.Mgr;
+using WELSANEX.DAL.Extensions;
 using WELSANEX.DAL.WELSANEX;
 using Xunit;
 using ProcesEn = WELSANEX.BL.Mgr.ServiceStatisticScheduleMgr.ProcesEn;
@@ -22,8 +23,10 @@ namespace WELSANEX.Tests
             AddDevice("router");
             var schedule = new ServiceStatisticSchedule { Process = (int)ProcesEn.SnapshotStatisticsCreate, IntervalStartInMinute = 60, NextTime = DateTime.Now.AddMinutes(-1) };
             Session.Save(schedule);
+            Session.Update<ConfigParameter>(() => new ConfigParameter { ServiceStatistics_TimeSleepChcekProcessInSeconds = 1 }, null);
 
             var service = StartService("002_WELSANEXSTATISTICSMERGESVC/src/WELSANEX.STATISTICS.MERGE.SVC", "WELSANEX.STATISTICS.MERGE.SVC.exe");
+            bool stopped;
             try
             {
                 WaitUntil(() => All<ServiceStatisticSchedule>().Any(s => s.Id == schedule.Id && s.NextTime > DateTime.Now && !s.IsProcessing));
@@ -31,13 +34,16 @@ namespace WELSANEX.Tests
             finally
             {
                 Terminate(service);
-                if (!service.WaitForExit(2000))
+                stopped = service.WaitForExit(10000);
+                if (!stopped)
                     service.Kill();
             }
+            Assert.True(stopped);
             Assert.Equal(1, Assert.Single(All<StatisticSnapshot>()).DeviceCount);
             AssertNear(schedule.NextTime.AddMinutes(60), All<ServiceStatisticSchedule>().Single(s => s.Id == schedule.Id).NextTime);
             Assert.Contains(All<ServiceStatisticSchedule>(), s => s.Process == (int)ProcesEn.DeleteExpiredDeviceEvents);
-            Assert.Contains(All<MonitoringHeartbeat>(), h => h.ComponentCode == "SVC.STATISTICS_" + (int)ProcesEn.SnapshotStatisticsCreate);
+            MonitoringHeartbeat heartbeat = All<MonitoringHeartbeat>().Single(h => h.ComponentCode == "SVC.STATISTICS_" + (int)ProcesEn.SnapshotStatisticsCreate);
+            Assert.Equal(60, (heartbeat.NextTickTime - heartbeat.LastTickTime).TotalMinutes, 0);
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace WELSANEX.SVC.STATISTICS
         private ServiceStatisticScheduleMgr serviceStatisticScheduleMgr = new ServiceStatisticScheduleMgr();
         private ConfigParameterMgr configParameterMgr = new ConfigParameterMgr();
         private Dictionary<ServiceStatisticSchedule, Thread> threadList = new Dictionary<ServiceStatisticSchedule, Thread>();
+        private Thread mainThread;
 
         CultureInfo cultureInfo = new CultureInfo("pl-PL");
         string performanceStatisticName = "StatisticSvc";
@@ -91,7 +92,7 @@ namespace WELSANEX.SVC.STATISTICS
                 
                 serviceStatisticScheduleMgr.RefreshRaportSnapshot();
 
-                Thread mainThread = new Thread(() => DispatcherStatistic());
+                mainThread = new Thread(() => DispatcherStatistic());
                 mainThread.Start();
 
             }
@@ -141,7 +142,7 @@ namespace WELSANEX.SVC.STATISTICS
                         {
                             ExecuteProcessTask(srvStatSchd);
 
-                            FM<MonitoringHeartbeatMgr>.Get.HeartbeatTick(new SessionNoLock(), string.Format("SVC.STATISTICS_{0}", srvStatSchd.Process), TimeSpan.FromMilliseconds(1000 * srvStatSchd.IntervalStartInMinute));
+                            FM<MonitoringHeartbeatMgr>.Get.HeartbeatTick(new SessionNoLock(), string.Format("SVC.STATISTICS_{0}", srvStatSchd.Process), TimeSpan.FromMinutes(srvStatSchd.IntervalStartInMinute));
                         }
                         catch (Exception e)
                         {
@@ -163,6 +164,7 @@ namespace WELSANEX.SVC.STATISTICS
         protected override void OnStop()
         {
             LogMgr.LogInfo(this, "OnStop Start------------------------------------------");
+            mainThread.Abort();
             AbortThread(threadList.ToList());
             LogMgr.LogInfo(this, "OnStop End------------------------------------------");
         }
