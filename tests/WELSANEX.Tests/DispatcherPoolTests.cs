@@ -34,6 +34,18 @@ namespace WELSANEX.Tests
             public void Stop() { }
         }
 
+        private class FailingDispatcher : TemplateDispatcher, DispatcherInterface
+        {
+            ProviderInterface DispatcherInterface.CreateProvider(string identity) { throw new InvalidOperationException("no device list"); }
+        }
+
+        [Fact]
+        public void Init_ThatFailsToCreateProviders_FailsForTheController()
+        {
+            var configuration = new DispatcherCfg { ServiceName = "FAILING", PoolSize = 2 };
+            Assert.Throws<InvalidOperationException>(() => new ServiceDispatcher().Init(new ServiceLogger(), configuration, new FailingDispatcher()));
+        }
+
         [Fact]
         public void Pool_RunsTemplateProvidersRoundAfterRound_AndTicksHeartbeat()
         {

@@ -251,6 +251,7 @@ namespace WELSANEX.SERVICES
             catch (Exception e)
             {
                 Logger.LogError(this, "Init", e);
+                throw;
             }
         }
 
