@@ -139,7 +139,7 @@ namespace DevExpress.Xpo
 
         public object ExecuteScalar(string sql, string[] parameterNames, object[] parameterValues)
         {
-            return dataLayer.Execute(sql, parameterNames, parameterValues.Select(ToDb).ToArray(), command => command.ExecuteScalar());
+            return dataLayer.Execute(sql, parameterNames, parameterValues, command => command.ExecuteScalar());
         }
 
         public void Dispose()

@@ -22,9 +22,9 @@ namespace WELSANEX.BL.Mgr
                 foreach (Device device in new XPCollection<Device>(session, null).ToList())
                 {
                     object start = session.ExecuteScalar("SELECT MAX(PeriodStart) + INTERVAL '1 hour' FROM DeviceAvailabilityStatistic WHERE Device = @device AND PeriodType = 'H'",
-                        new[] { "device" }, new object[] { device });
+                        new[] { "device" }, new object[] { device.Id });
                     if (start is DBNull)
-                        start = session.ExecuteScalar("SELECT date_trunc('hour', MIN(EventTime)) FROM DeviceEvent WHERE Device = @device", new[] { "device" }, new object[] { device });
+                        start = session.ExecuteScalar("SELECT date_trunc('hour', MIN(EventTime)) FROM DeviceEvent WHERE Device = @device", new[] { "device" }, new object[] { device.Id });
                     if (start is DBNull)
                         continue;
                     DateTime hour = (DateTime)start;

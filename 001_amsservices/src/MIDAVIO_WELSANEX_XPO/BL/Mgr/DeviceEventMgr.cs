@@ -35,7 +35,7 @@ namespace WELSANEX.BL.Mgr
         public static int GetStatusAt(Session session, Device device, DateTime time)
         {
             object status = session.ExecuteScalar("SELECT Status FROM DeviceEvent WHERE Device = @device AND EventTime <= @time ORDER BY EventTime DESC, Id DESC LIMIT 1",
-                new[] { "device", "time" }, new object[] { device, time });
+                new[] { "device", "time" }, new object[] { device.Id, time });
             return status == null ? 0 : Convert.ToInt32(status);
         }
     }

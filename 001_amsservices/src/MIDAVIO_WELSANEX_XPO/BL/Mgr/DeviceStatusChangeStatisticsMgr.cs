@@ -28,7 +28,7 @@ namespace WELSANEX.BL.Mgr
                     object status;
                     if (!previousStatus.TryGetValue(deviceEvent.Device, out status))
                         status = session.ExecuteScalar("SELECT Status FROM DeviceEvent WHERE Device = @device AND Id < @id ORDER BY Id DESC LIMIT 1",
-                            new[] { "device", "id" }, new object[] { deviceEvent.Device, deviceEvent.Id });
+                            new[] { "device", "id" }, new object[] { deviceEvent.Device.Id, deviceEvent.Id });
                     if (status != null && Convert.ToInt32(status) != deviceEvent.Status)
                         changes.Add(deviceEvent);
                     previousStatus[deviceEvent.Device] = deviceEvent.Status;

@@ -75,7 +75,7 @@ namespace WELSANEX.BL.Mgr
 
         private static void SaveValue(Session session, CustomStatistic statistic, Device device, string countSql)
         {
-            object count = session.ExecuteScalar(countSql, new[] { "eventType", "device" }, new object[] { statistic.EventType, device });
+            object count = session.ExecuteScalar(countSql, new[] { "eventType", "device" }, new object[] { statistic.EventType.Id, device?.Id });
             session.Save(new CustomStatisticValue { CustomStatistic = statistic, Device = device, CalculatedTime = DateTime.Now, Value = Convert.ToInt32(count) });
         }
     }
