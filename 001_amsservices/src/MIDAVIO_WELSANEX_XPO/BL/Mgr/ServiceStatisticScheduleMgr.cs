@@ -64,7 +64,7 @@ namespace WELSANEX.BL.Mgr
                 foreach (StatisticsRaportSnapshotCfg cfg in configurations)
                     AddProcess(ProcesEn.StatisticReportGenerator, cfg.StartTime, cfg.IntervalInMinutes, cfg.Id, true);
                 foreach (ServiceStatisticSchedule schedule in new XPCollection<ServiceStatisticSchedule>(session,
-                    CriteriaOperator.Parse("[Process] == ?", (int)ProcesEn.StatisticReportGenerator)))
+                    CriteriaOperator.Parse("[Process] == ?", (int)ProcesEn.StatisticReportGenerator)).ToList())
                     if (!configurations.Any(c => c.Id == schedule.ProcessPrameter))
                         session.Delete(schedule);
             }
