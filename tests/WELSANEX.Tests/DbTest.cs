@@ -53,8 +53,10 @@ namespace WELSANEX.Tests
             });
         }
 
+        /// <summary>SIGTERM once mono-service handles it: it does from when OnStart has returned.</summary>
         protected static void Terminate(Process service)
         {
+            WaitUntil(() => (Convert.ToUInt64(File.ReadAllLines("/proc/" + service.Id + "/status").Single(l => l.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & (1UL << 14)) != 0);
             Process.Start("kill", "-TERM " + service.Id).WaitForExit();
         }
 
