@@ -31,7 +31,7 @@ namespace WELSANEX.UI.WIN.REPORTS
             string[] addresses = (recipients ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             if (addresses.Length > 0)
             {
-                // SmtpClient as mailSettings say, set from the section: Mono's SmtpClient does not read it
+                // SmtpClient as mailSettings say: Mono's SmtpClient reads the section's network part (host, port, SSL, credentials), not the delivery method
                 var smtp = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
                 using (var message = new MailMessage { From = new MailAddress(smtp.From), Subject = cfg.Name, Body = Path.GetFileName(fileName) })
                 using (var client = new SmtpClient(smtp.Network.Host, smtp.Network.Port)
