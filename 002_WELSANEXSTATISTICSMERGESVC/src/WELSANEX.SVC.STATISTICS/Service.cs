@@ -193,7 +193,7 @@ namespace WELSANEX.SVC.STATISTICS
             var processThread = threadList.Where(t => t.Key.Process == srvStatSchd.Process && t.Key.ProcessPrameter == srvStatSchd.ProcessPrameter).Select(t => t.Key).FirstOrDefault();
             if (processThread != null)
             {
-                bool removed = threadList.Remove(processThread);
+                threadList.Remove(processThread);
             }
 
             //utworzenie informacji 
@@ -229,7 +229,7 @@ namespace WELSANEX.SVC.STATISTICS
 
         private void ExecuteProcessAction(ServiceStatisticSchedule srvStatSchd)
         {
-            ServiceStatisticScheduleMgr.ProcesEn processWorker = (ServiceStatisticScheduleMgr.ProcesEn)Enum.ToObject(typeof(ServiceStatisticScheduleMgr.ProcesEn), srvStatSchd.Process);
+            ServiceStatisticScheduleMgr.ProcesEn processWorker = (ServiceStatisticScheduleMgr.ProcesEn)srvStatSchd.Process;
             switch (processWorker)
             {
                 case ServiceStatisticScheduleMgr.ProcesEn.StatisticReportGenerator:
@@ -445,7 +445,7 @@ namespace WELSANEX.SVC.STATISTICS
         {
             Stopwatch performanceSW = Stopwatch.StartNew();
             DeviceAvailabilityStatisticMgr deviceAvailabilityStatisticMgr = new DeviceAvailabilityStatisticMgr();
-            int processed = deviceAvailabilityStatisticMgr.CreateAvailabilityHourlyStatistic();
+            deviceAvailabilityStatisticMgr.CreateAvailabilityHourlyStatistic();
 
             performanceSW.Stop();
             WelsanexPerformanceStatisticMgr.WritePerformanceStatistic(performanceStatisticName, "AvailabilityHourlyStatistic", performanceSW.ElapsedMilliseconds);
