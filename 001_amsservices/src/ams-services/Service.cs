@@ -57,6 +57,7 @@ namespace WELSANEX.SERVICES
             this.components = new System.ComponentModel.Container();
             this.ServiceName = "WELSANEX.Services";
         }
+
+        #endregion
     }
 }
-#endregion

@@ -61,7 +61,7 @@ namespace WELSANEX.SERVICES
             if (param != null)
             {
                 if (!param.Equals(""))
-                    serviceInstaller.ServicesDependedOn = new string[] { param }; ;
+                    serviceInstaller.ServicesDependedOn = new string[] { param };
             }
             base.Install(savedState);
         }
